@@ -46,7 +46,7 @@ namespace Login
         [SerializeField]
         private UISprite PanelDark;
         [SerializeField]
-        private AccountUnverifiedDialog accountUnverifiedDialog;
+        private TooManyEmailConfirmationDialog accountUnverifiedDialog;
         [SerializeField]
         private EasyAntiCheatClient antiCheat;
 
@@ -517,6 +517,7 @@ namespace Login
             {
                 var announcementRequest = _loginWebservicesRequestFactory.Create<AnnouncementRequest>();
                 announcementRequest.SetAnswer(new ServiceAnswer<AnnouncementVO>(delegate(AnnouncementVO data) { }, OnServiceError));
+                announcementRequest.Execute();
                 LoadQualityDataAndRequestUserValidation();
                 ShowLoadingScreen(true);
             }

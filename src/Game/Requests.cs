@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using Svelto.ServiceLayer;
+using UnityEngine;
+using WebServices;
+
+namespace WebServices
+{
+    // Asks the game server for the entry named after the request and answers it, or the failure's error body
+    // (thrown without a failure action, as an unhandled web error is).
+    public class WebServicesRequest<T> : IServiceRequest<T>
+    {
+        private ServiceAnswer<T> _answer;
+
+        private string request => Array.Find(GetType().GetInterfaces(), i => !i.IsGenericType).Name;
+        protected virtual string key => null;
+
+        public void SetAnswer(ServiceAnswer<T> answer) => _answer = answer;
+
+        public void Execute()
+        {
+            if (GameServer.Ask(request, key, out var body))
+            {
+                _answer.succeed(JsonUtility.FromJson<T>(body));
+            }
+            else if (_answer.failed != null)
+            {
+                _answer.failed(new ServiceBehaviour { errorBody = body });
+            }
+            else
+            {
+                throw new Exception(body);
+            }
+        }
+    }
+}
+
+public class MaintenanceModeCheckVO
+{
+    public bool inMaintainenceMode;
+    public string maintenanceMode;
+}
+
+public class AnnouncementVO
+{
+}
+
+public class QualityLevelDataVO
+{
+    public int[] PerformanceData;
+    public Dictionary<string, int> OverrideTable;
+}
+
+public interface ConfigAssetMaintenanceModeRequest : IServiceRequest<ConfigAssetMaintenanceMode>
+{
+}
+
+public interface LoadQualityLevelsDataRequest : IServiceRequest<QualityLevelDataVO>
+{
+}
+
+public interface ValidateUserRequest : IServiceRequest<BaseUser>
+{
+}
+
+public interface CheckSavegameVersionRequest : IServiceRequest<int>
+{
+}
+
+public interface MultiProfileRequest : IServiceRequest<object>
+{
+}
+
+public interface AnnouncementRequest : IServiceRequest<AnnouncementVO>
+{
+}
+
+public interface MaintenanceModeCheckRequest : IServiceRequest<MaintenanceModeCheckVO>
+{
+}
+
+public interface LoadAssetBundlesRequest : IServiceRequest<List<string>>
+{
+}
+
+public interface ValidatePlayerLevelRequest : IServiceRequest<object>
+{
+}
+
+public interface AssetBundleHashRequest : IServiceRequest<Dictionary<string, string>>
+{
+}
+
+public class ConfigAssetMaintenanceModeRequestRRO : WebServicesRequest<ConfigAssetMaintenanceMode>, ConfigAssetMaintenanceModeRequest
+{
+}
+
+public class LoadQualityLevelsDataRequestRRO : WebServicesRequest<QualityLevelDataVO>, LoadQualityLevelsDataRequest
+{
+}
+
+public class ValidateUserRequestRRO : WebServicesRequest<BaseUser>, ValidateUserRequest
+{
+    protected override string key => Authentication.User.PublicId;
+}
+
+public class CheckSavegameVersionRequestRRO : WebServicesRequest<int>, CheckSavegameVersionRequest
+{
+}
+
+public class MultiProfileReqestHandler : WebServicesRequest<object>, MultiProfileRequest
+{
+}
+
+public class AnnouncementRequestRRO : WebServicesRequest<AnnouncementVO>, AnnouncementRequest
+{
+}
+
+public class MaintenanceModeCheckRequestRRO : WebServicesRequest<MaintenanceModeCheckVO>, MaintenanceModeCheckRequest
+{
+}
+
+public class XmlLoadAssetBundleRequestResponseObject : WebServicesRequest<List<string>>, LoadAssetBundlesRequest
+{
+}
+
+public class ValidatePlayerLevelRequestRRO : WebServicesRequest<object>, ValidatePlayerLevelRequest
+{
+}
+
+public class AssetBundleHashRequestResponseObject : WebServicesRequest<Dictionary<string, string>>, AssetBundleHashRequest
+{
+}

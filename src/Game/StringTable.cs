@@ -1,0 +1,44 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+// Reads Resources/<name of T>.txt: one "key=text" a line.
+public class StringTableBase<T> where T : StringTableBase<T>, new()
+{
+    private static T _instance;
+    private readonly Dictionary<string, string> _strings = new Dictionary<string, string>();
+
+    public static T Instance
+    {
+        get
+        {
+            if (_instance == null)
+            {
+                _instance = new T();
+                foreach (var line in ((TextAsset)Resources.Load(typeof(T).Name)).text.Split('\n'))
+                {
+                    var split = line.TrimEnd('\r').Split('=', 2);
+                    if (split.Length == 2)
+                    {
+                        _instance._strings[split[0]] = split[1];
+                    }
+                }
+            }
+            return _instance;
+        }
+    }
+
+    public string GetString(string key) => _strings.TryGetValue(key, out var text) ? text : key;
+
+    // The text (the key's own when none is given) with its {0} replaced by the value.
+    public string GetReplaceString(string key, string text, string value) => (text ?? GetString(key)).Replace("{0}", value);
+}
+
+public class StringTable : StringTableBase<StringTable>
+{
+}
+
+public static class StringTableRobots
+{
+    public const string RegisterUrl = "robocraftgame.com/register?lang={0}";
+    public const string ForgotUrl = "robocraftgame.com/forgot-password?lang={0}";
+}
