@@ -1,20 +1,17 @@
-// The example: plays the engine's and the scene's part for the login screen. It builds the scene, runs frames
-// and reads one command a line: type <input> <text>, send <object> <Method>, key Escape, look, quit.
+// The example: plays the engine's part. It builds the login scene, then reads one command a line (type <input>
+// <text>, send <object> <Method>, key Escape, look, quit) and runs a few frames after each.
 using System;
 using System.Linq;
 using UnityEngine;
 
 public static class LoginScene
 {
-    private const int kFramesPerCommand = 10;
-
     public static void Main()
     {
         var quit = false;
         Application.quitting += () => quit = true;
         Build();
-        string line;
-        while (!quit && (line = System.Console.ReadLine()) != null)
+        for (var line = ""; !quit && (line = System.Console.ReadLine()) != null;)
         {
             try
             {
@@ -28,8 +25,7 @@ public static class LoginScene
         Engine.Clear();
     }
 
-    // The login object with its fields filled, the login button and inputs on its panel, a pause menu;
-    // the dialogs hidden, as the scene has them.
+    // The login object, its inputs and button on its panel, a pause menu; dialogs hidden, as the scene has them.
     public static void Build()
     {
         Engine.Clear();
@@ -37,10 +33,9 @@ public static class LoginScene
         var login = new GameObject("Login").AddComponent<Login.Login>();
         new GameObject("LoginButton").AddComponent<Login.LoginButton>();
         Engine.Fill(login);
-        var panel = GameObject.Find("Panel").transform;
         foreach (var name in new[] { "identifier", "password", "rememberMe", "LoginWithSteam", "PanelDark", "LoginButton" })
         {
-            GameObject.Find(name).transform.parent = panel;
+            GameObject.Find(name).transform.parent = GameObject.Find("Panel").transform;
         }
         foreach (var name in new[] { "menu", "accountUnverifiedDialog", "EmailCapture" })
         {
@@ -52,21 +47,18 @@ public static class LoginScene
     public static string Run(string command)
     {
         var words = command.Split(' ', 3);
+        var target = words[0] == "type" || words[0] == "send" ? GameObject.Find(words[1]) : null;
         switch (words[0])
         {
+            case "type" when target.GetComponent<UIToggle>() != null:
+                target.GetComponent<UIToggle>().value = bool.Parse(words[2]);
+                break;
             case "type":
-                var target = GameObject.Find(words[1]);
-                var toggle = target.GetComponent<UIToggle>();
-                if (toggle != null)
-                {
-                    toggle.value = bool.Parse(words[2]);
-                    break;
-                }
                 UIInput.current = target.GetComponent<UIInput>();
                 UIInput.current.value = words.Length > 2 ? words[2] : "";
                 break;
             case "send":
-                GameObject.Find(words[1]).SendMessage(words[2]);
+                target.SendMessage(words[2]);
                 break;
             case "key":
                 Engine.Press(Enum.Parse<KeyCode>(words[1]));
@@ -87,23 +79,15 @@ public static class LoginScene
 
     private static void Frames()
     {
-        for (var i = 0; i < kFramesPerCommand; i++)
+        for (var i = 0; i < 10; i++)
         {
             Engine.Frame();
         }
     }
 
-    // The active objects, each with its label's text, its input's value or its toggle's state.
-    private static string Look()
-    {
-        return string.Concat(Engine.scene.Where(o => o.activeInHierarchy).Select(o =>
-        {
-            var label = o.GetComponent<UILabel>();
-            var input = o.GetComponent<UIInput>();
-            var toggle = o.GetComponent<UIToggle>();
-            return Path(o) + (label != null ? ": " + label.text : input != null ? " = " + input.value : toggle != null ? " [" + toggle.value + "]" : "") + "\n";
-        }));
-    }
+    private static string Look() => string.Concat(Engine.scene.Where(o => o.activeInHierarchy).Select(o => Path(o)
+        + (o.GetComponent<UILabel>() is UILabel l ? ": " + l.text : o.GetComponent<UIInput>() is UIInput i ? " = " + i.value
+            : o.GetComponent<UIToggle>() is UIToggle t ? " [" + t.value + "]" : "") + "\n"));
 
     private static string Path(GameObject o) => o.transform.parent == null ? o.name : Path(o.transform.parent.gameObject) + "/" + o.name;
 }

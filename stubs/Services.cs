@@ -25,17 +25,10 @@ namespace ABTesting
 {
     public static class ABTest
     {
-        private static string _group;
-
         public static bool isDefined => true;
         public static string GetAbTestAnalyticsParamName() => "LoginABTest";
-        public static string GetAbTestAnalyticsGroupName() => _group;
-
-        public static void SetIsNewUser(bool isNewUser, string publicId)
-        {
-            _group = isNewUser ? "NewUsers" : "ReturningUsers";
-            Debug.Log("ABTest: " + publicId + " in " + _group);
-        }
+        public static string GetAbTestAnalyticsGroupName() => "Control";
+        public static void SetIsNewUser(bool isNewUser, string publicId) => Debug.Log($"ABTest: {publicId}, new: {isNewUser}");
     }
 }
 
@@ -78,8 +71,5 @@ public static class AnalyticsIvars
 {
     public static void SetAndPersistUserData(string build, string publicId, bool isNewUser) => Debug.Log($"Analytics: {build}, {publicId}, new: {isNewUser}");
 
-    public static void LogMPLoginEvent(Enum launchMode, Enum loginType, bool emailValidated, string abTest, string abGroup)
-    {
-        Debug.Log($"Analytics login: {launchMode}, {loginType}, e-mail validated: {emailValidated}, {abTest}/{abGroup}");
-    }
+    public static void LogMPLoginEvent(Enum mode, Enum type, bool emailValidated, string abTest, string group) => Debug.Log($"Analytics login: {mode}, {type}, {emailValidated}, {abTest}/{group}");
 }

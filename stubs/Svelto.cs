@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace Svelto.ServiceLayer
@@ -12,23 +13,14 @@ namespace Svelto.ServiceLayer
         public string errorBody;
     }
 
-    public class ServiceAnswer<T>
+    public class ServiceAnswer<T>(Action<T> succeed, Action<ServiceBehaviour> failed = null)
     {
-        public readonly Action<T> succeed;
-        public readonly Action<ServiceBehaviour> failed;
-
-        public ServiceAnswer(Action<T> succeed, Action<ServiceBehaviour> failed = null)
-        {
-            this.succeed = succeed;
-            this.failed = failed;
-        }
+        public readonly Action<T> succeed = succeed;
+        public readonly Action<ServiceBehaviour> failed = failed;
     }
 
-    public class ServiceAnswer : ServiceAnswer<object>
+    public class ServiceAnswer(Action succeed, Action<ServiceBehaviour> failed = null) : ServiceAnswer<object>(data => succeed(), failed)
     {
-        public ServiceAnswer(Action succeed, Action<ServiceBehaviour> failed = null) : base(data => succeed(), failed)
-        {
-        }
     }
 
     public interface IServiceRequest<T>
@@ -41,15 +33,8 @@ namespace Svelto.ServiceLayer
     {
         private readonly Dictionary<Type, Type> _relations = new Dictionary<Type, Type>();
 
-        protected void AddRelation<I, T>() where T : I, new()
-        {
-            _relations[typeof(I)] = typeof(T);
-        }
-
-        public I Create<I>()
-        {
-            return (I)Activator.CreateInstance(_relations[typeof(I)]);
-        }
+        protected void AddRelation<I, T>() where T : I, new() => _relations[typeof(I)] = typeof(T);
+        public I Create<I>() => (I)Activator.CreateInstance(_relations[typeof(I)]);
     }
 }
 
@@ -60,7 +45,6 @@ namespace Svelto.Tasks
         void Stop();
     }
 
-    // Steps each routine once a frame; a yielded IEnumerator runs nested until it ends.
     public class TaskRunner
     {
         public static readonly TaskRunner Instance = new TaskRunner();
@@ -73,35 +57,15 @@ namespace Svelto.Tasks
             return routine;
         }
 
-        public static void StopAndCleanupAllDefaultSchedulers()
+        public static void StopAndCleanupAllDefaultSchedulers() => Instance._routines.ForEach(r => r.Stop());
+
+        internal void Step() => _routines.ToList().FindAll(r => !r.Step()).ForEach(r => _routines.Remove(r));
+
+        private class Routine(IEnumerator task) : ITaskRoutine
         {
-            Instance._routines.ForEach(r => r.Stop());
-        }
+            private readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>(new[] { task });
 
-        internal void Step()
-        {
-            foreach (var routine in _routines.ToArray())
-            {
-                if (!routine.Step())
-                {
-                    _routines.Remove(routine);
-                }
-            }
-        }
-
-        private class Routine : ITaskRoutine
-        {
-            private readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
-
-            public Routine(IEnumerator task)
-            {
-                _stack.Push(task);
-            }
-
-            public void Stop()
-            {
-                _stack.Clear();
-            }
+            public void Stop() => _stack.Clear();
 
             public bool Step()
             {
@@ -140,12 +104,8 @@ namespace Svelto.UI.Comms.SignalChain
     {
         private readonly Transform _transform;
 
-        public BubbleSignal(Transform transform)
-        {
-            _transform = transform;
-        }
+        public BubbleSignal(Transform transform) => _transform = transform;
 
-        // Finds the nearest T up the parents and calls the method that the message names on it.
         public void TargetedDispatch<M>(M message)
         {
             for (var t = _transform; t != null; t = t.parent)

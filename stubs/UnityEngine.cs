@@ -1,5 +1,4 @@
-// Stand-in for the Unity engine: the members the login screen calls, and the engine's own part
-// (Engine: a scene's fields filled with child objects, frames) that the example and the tests drive.
+// Stand-in for the Unity engine, and its own part (Engine: scene fields, frames) that the example and tests drive.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,8 +12,6 @@ namespace UnityEngine
 {
     public class Object
     {
-        public string name;
-
         public static T FindObjectOfType<T>() => Engine.scene.Where(o => o.activeInHierarchy).Select(o => o.GetComponent<T>()).FirstOrDefault(c => c != null);
 
         public static void Destroy(GameObject gameObject)
@@ -27,6 +24,7 @@ namespace UnityEngine
 
     public class GameObject : Object
     {
+        public readonly string name;
         internal readonly List<Component> components = new List<Component>();
         public readonly Transform transform;
         public bool activeSelf { get; private set; } = true;
@@ -52,10 +50,7 @@ namespace UnityEngine
             return component;
         }
 
-        public void SendMessage(string methodName)
-        {
-            components.ToList().ForEach(c => Engine.Call(c, methodName));
-        }
+        public void SendMessage(string methodName) => components.ToList().ForEach(c => Engine.Call(c, methodName));
     }
 
     public class Component : Object
@@ -103,7 +98,6 @@ namespace UnityEngine
     {
         Error,
         Assert,
-        Warning,
         Log,
         Exception
     }
@@ -172,7 +166,7 @@ namespace UnityEngine
         public static Object Load(string path)
         {
             var file = Path.Combine(AppContext.BaseDirectory, "Resources", path + ".txt");
-            return File.Exists(file) ? new TextAsset { name = path, text = File.ReadAllText(file) } : null;
+            return File.Exists(file) ? new TextAsset { text = File.ReadAllText(file) } : null;
         }
     }
 
@@ -205,7 +199,6 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) => pressed.Contains(key);
     }
 
-    // What a scene file and the player loop do.
     public static class Engine
     {
         public static readonly List<GameObject> scene = new List<GameObject>();
@@ -267,7 +260,6 @@ namespace UnityEngine
             TaskRunner.StopAndCleanupAllDefaultSchedulers();
         }
 
-        // As Unity's messages: an exception is logged.
         internal static void Call(Component target, string method)
         {
             var m = target.GetType().GetMethod(method, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, Type.EmptyTypes, null);

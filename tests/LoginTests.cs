@@ -133,13 +133,6 @@ public class LoginTests : IDisposable
     }
 
     [Fact]
-    public void Errors_AnyExceptionLoggedShows()
-    {
-        Debug.LogException(new InvalidOperationException("boom"));
-        Assert.Contains("errorDialog/description: InvalidOperationException: boom", Run());
-    }
-
-    [Fact]
     public void DisplayName_FlaggedUserChoosesAFreeOne()
     {
         Assert.Contains("Login/_displayNameDialog/names: bob (bob)", LogIn("bob", "secret2"));

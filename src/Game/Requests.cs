@@ -6,8 +6,7 @@ using WebServices;
 
 namespace WebServices
 {
-    // Asks the game server for the entry named after the request and answers it, or the failure's error body
-    // (thrown without a failure action, as an unhandled web error is).
+    // Answers the game server's entry named after the request, or its error body (thrown with no failure action).
     public class WebServicesRequest<T> : IServiceRequest<T>
     {
         private ServiceAnswer<T> _answer;

@@ -45,14 +45,8 @@ public static class Authentication
         public void Initialize(string publicId, string robocraftName, string displayName, string accessToken,
             string refreshToken, string emailAddress, bool emailValidated, List<string> flags)
         {
-            PublicId = publicId;
-            RobocraftName = robocraftName;
-            DisplayName = displayName;
-            AccessToken = accessToken;
-            RefreshToken = refreshToken;
-            EmailAddress = emailAddress;
-            EmailValidated = emailValidated;
-            Flags = flags;
+            (PublicId, RobocraftName, DisplayName, AccessToken, RefreshToken, EmailAddress, EmailValidated, Flags)
+                = (publicId, robocraftName, displayName, accessToken, refreshToken, emailAddress, emailValidated, flags);
         }
 
         public void SetUserBuildNo(string buildNo) => BuildNo = buildNo;

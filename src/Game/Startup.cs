@@ -10,7 +10,6 @@ public static class ConfigAssetProcessor
 {
     public static Dictionary<string, object> config;
 
-    // Loads the client config from the game server, a frame after it is asked for.
     public static IEnumerator LoadConfigAsset(Action onLoaded)
     {
         yield return null;
@@ -28,14 +27,14 @@ public class ConfigAssetMaintenanceMode
     public bool maintenanceMode;
     public string maintenanceMessage;
 
-    // In maintenance the login reports a must-quit error, its text after the prefix; else the start's loading screen ends.
+    // In maintenance the login gets a must-quit error (its text after the prefix), else the start's loading screen ends.
     internal static T CALL_CONFIG_ASSET<T>(string messagePrefix, Login.Login login) where T : ConfigAssetMaintenanceMode
     {
-        T result = null;
+        ConfigAssetMaintenanceMode result = null;
         var request = new LoginWebservicesRequestFactory().Create<ConfigAssetMaintenanceModeRequest>();
         request.SetAnswer(new ServiceAnswer<ConfigAssetMaintenanceMode>(mode =>
         {
-            result = (T)mode;
+            result = mode;
             if (mode.maintenanceMode)
             {
                 login.OnFatalLoginError(new WebServices.QuitDueToMaintenanceException(messagePrefix + mode.maintenanceMessage));
@@ -46,7 +45,7 @@ public class ConfigAssetMaintenanceMode
             }
         }));
         request.Execute();
-        return result;
+        return (T)result;
     }
 }
 
@@ -54,17 +53,14 @@ public class CheckGameVersion
 {
     public static readonly CheckGameVersion instance = new CheckGameVersion();
 
-    // The build number shipped in Resources/Build.txt, or -1 (a development client, never checked).
+    // -1: a development client, never checked.
     public static int EmbeddedVersion()
     {
         var build = Resources.Load("Build") as TextAsset;
         return build == null ? -1 : int.Parse(build.text.Trim());
     }
 
-    public void CheckLatestBuild()
-    {
-        Check(Convert.ToInt32(ConfigAssetProcessor.config["latestBuild"]));
-    }
+    public void CheckLatestBuild() => Check(Convert.ToInt32(ConfigAssetProcessor.config["latestBuild"]));
 
     public void CheckLatestBuild(ServiceRequestFactory factory, Action<int> onClientVersion)
     {
@@ -89,7 +85,7 @@ public class CheckGameVersion
 
 public class AutoQualityChooser
 {
-    // performanceData: the least system memory (MB) each quality level needs; overrideTable: a level by graphics device.
+    // performanceData: the least memory (MB) of each level; overrideTable: a level by graphics device.
     public void CalculateQualityLevels(int[] performanceData, Dictionary<string, int> overrideTable)
     {
         if (!overrideTable.TryGetValue(SystemInfo.graphicsDeviceName, out var level))
@@ -104,10 +100,7 @@ public static class AssetDependencies
 {
     private const string kNextLevel = "Lobby";
 
-    public static ITaskRoutine StartAssetBundleDownload(bool skipHashCheck, GenericLoadingScreen loadingScreen)
-    {
-        return TaskRunner.Instance.Run(Download(skipHashCheck, loadingScreen));
-    }
+    public static ITaskRoutine StartAssetBundleDownload(bool skipHashCheck, GenericLoadingScreen loadingScreen) => TaskRunner.Instance.Run(Download(skipHashCheck, loadingScreen));
 
     private static IEnumerator Download(bool skipHashCheck, GenericLoadingScreen loadingScreen)
     {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// Reads Resources/<name of T>.txt: one "key=text" a line.
+// Resources/<name of T>.txt: one "key=text" a line.
 public class StringTableBase<T> where T : StringTableBase<T>, new()
 {
     private static T _instance;

@@ -14,7 +14,6 @@ namespace Utility
     }
 }
 
-// Hands each message of the engine's log to the loggers added, with the thread that logged it.
 public static class UnityLoggerCallback
 {
     private static readonly List<Action<string, string, LogType, Thread>> _loggers = new List<Action<string, string, LogType, Thread>>();
@@ -39,12 +38,9 @@ public static class UnityLoggerCallback
 
 public static class MainThreadCaller
 {
-    public static Thread mainThread { get; private set; }
+    public static Thread mainThread;
 
-    public static void Init()
-    {
-        mainThread = Thread.CurrentThread;
-    }
+    public static void Init() => mainThread = Thread.CurrentThread;
 }
 
 public static class EntityCommunicationUtility
@@ -52,22 +48,18 @@ public static class EntityCommunicationUtility
     public static void DeactivateEntity(GameObject entity) => entity.SetActive(false);
 }
 
-// AES with the game's own key: what PlayerPrefs keeps of a remembered login.
+// AES with the game's own key, for what PlayerPrefs keeps.
 public static class StringUtil
 {
     private static readonly byte[] kKey = SHA256.HashData(Encoding.UTF8.GetBytes("Robocraft PlayerPrefs"));
 
-    public static string Encrypt(string text)
-    {
-        using var aes = Aes.Create();
-        aes.Key = kKey;
-        return text == "" ? "" : Convert.ToBase64String(aes.EncryptCbc(Encoding.UTF8.GetBytes(text), new byte[16]));
-    }
+    public static string Encrypt(string text) => text == "" ? "" : Convert.ToBase64String(Cipher().EncryptCbc(Encoding.UTF8.GetBytes(text), new byte[16]));
+    public static string Decrypt(string text) => text == "" ? "" : Encoding.UTF8.GetString(Cipher().DecryptCbc(Convert.FromBase64String(text), new byte[16]));
 
-    public static string Decrypt(string text)
+    private static Aes Cipher()
     {
-        using var aes = Aes.Create();
+        var aes = Aes.Create();
         aes.Key = kKey;
-        return text == "" ? "" : Encoding.UTF8.GetString(aes.DecryptCbc(Convert.FromBase64String(text), new byte[16]));
+        return aes;
     }
 }

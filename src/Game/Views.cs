@@ -4,24 +4,16 @@ using UnityEngine;
 
 public class GenericLoadingScreen : MonoBehaviour
 {
-    [SerializeField]
-    private UILabel label;
+    [SerializeField] private UILabel label;
 
-    public string text
-    {
-        get => label.text;
-        set => label.text = value;
-    }
+    public string text { get => label.text; set => label.text = value; }
 }
 
 public class GenericErrorDialogue : MonoBehaviour
 {
-    [SerializeField]
-    private UILabel title;
-    [SerializeField]
-    private UILabel description;
-    [SerializeField]
-    private UILabel button;
+    [SerializeField] private UILabel title;
+    [SerializeField] private UILabel description;
+    [SerializeField] private UILabel button;
     private ErrorDialogueDetails _details;
 
     public bool isOpen => gameObject.activeSelf;
@@ -44,16 +36,14 @@ public class GenericErrorDialogue : MonoBehaviour
 
 public class SetupSplashScreenPauseMenu : MonoBehaviour
 {
-    [SerializeField]
-    private UIPanel menu;
+    [SerializeField] private UIPanel menu;
 
     public void Enable() => menu.gameObject.SetActive(true);
 }
 
 public class SteamLogin : MonoBehaviour
 {
-    [SerializeField]
-    private Login.Login login;
+    [SerializeField] private Login.Login login;
 
     public void Show(bool show) => gameObject.SetActive(show);
 
@@ -67,8 +57,7 @@ public class SteamLogin : MonoBehaviour
 
 public class EmailCapture : MonoBehaviour
 {
-    [SerializeField]
-    private UIInput emailInput;
+    [SerializeField] private UIInput emailInput;
     private Action _next;
 
     public void PromptForEmailCaptureIfRequired(Action next)
@@ -92,12 +81,9 @@ public class EmailCapture : MonoBehaviour
 
 public class InputDialog : MonoBehaviour
 {
-    [SerializeField]
-    private UILabel prefix;
-    [SerializeField]
-    private UILabel names;
-    [SerializeField]
-    private UIInput nameInput;
+    [SerializeField] private UILabel prefix;
+    [SerializeField] private UILabel names;
+    [SerializeField] private UIInput nameInput;
     private Action<string> _onConfirm;
 
     public void Open(string prefixText, string namesText, Action<string> onConfirm)
@@ -128,7 +114,6 @@ internal class InputDialogController
         dialog.gameObject.SetActive(false);
     }
 
-    // Shows the dialog in place of the login panel; confirming calls onName with the typed name.
     public void OpenDialog(Action<string> onName, string prefix, string displayName, string publicId)
     {
         _login.Show(false);
