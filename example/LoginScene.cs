@@ -79,7 +79,7 @@ public static class LoginScene
 
     private static void Frames()
     {
-        for (var i = 0; i < 10; i++)
+        for (var i = 0; i < 30; i++)
         {
             Engine.Frame();
         }

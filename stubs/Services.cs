@@ -1,5 +1,5 @@
-// Stand-ins for what this screen only notifies: Fabric audio, Easy Anti-Cheat, PoolManager's SpawnPool, the
-// request factories of services it doesn't open, the error logger, analytics and A/B tests. Each prints what it is given.
+// Stand-ins for what this screen only notifies (Fabric, Easy Anti-Cheat, PoolManager, other services' request
+// factories, the error logger, analytics, A/B tests): each prints what it is given.
 using System;
 using UnityEngine;
 

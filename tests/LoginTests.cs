@@ -187,6 +187,7 @@ public class LoginTests : IDisposable
         var request = new LoginWebservicesRequestFactory().Create<R>();
         request.SetAnswer(new ServiceAnswer<T>(a => answer = a));
         request.Execute();
+        Engine.Frame();
         Assert.NotNull(answer);
     }
 }

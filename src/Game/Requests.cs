@@ -1,12 +1,15 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using Svelto.ServiceLayer;
+using Svelto.Tasks;
 using UnityEngine;
 using WebServices;
 
 namespace WebServices
 {
-    // Answers the game server's entry named after the request, or its error body (thrown with no failure action).
+    // Answers, a frame later as a web request does, the game server's entry named after the request or its error
+    // body (thrown with no failure action).
     public class WebServicesRequest<T> : IServiceRequest<T>
     {
         private ServiceAnswer<T> _answer;
@@ -16,7 +19,9 @@ namespace WebServices
 
         public void SetAnswer(ServiceAnswer<T> answer) => _answer = answer;
 
-        public void Execute()
+        public void Execute() => TaskRunner.Instance.Run(Answer());
+
+        private IEnumerator Answer()
         {
             if (GameServer.Ask(request, key, out var body))
             {
@@ -30,6 +35,7 @@ namespace WebServices
             {
                 throw new Exception(body);
             }
+            yield break;
         }
     }
 }

@@ -28,13 +28,13 @@ public class ConfigAssetMaintenanceMode
     public string maintenanceMessage;
 
     // In maintenance the login gets a must-quit error (its text after the prefix), else the start's loading screen ends.
-    internal static T CALL_CONFIG_ASSET<T>(string messagePrefix, Login.Login login) where T : ConfigAssetMaintenanceMode
+    internal static T CALL_CONFIG_ASSET<T>(string messagePrefix, Login.Login login) where T : ConfigAssetMaintenanceMode, new()
     {
-        ConfigAssetMaintenanceMode result = null;
+        var result = new T();
         var request = new LoginWebservicesRequestFactory().Create<ConfigAssetMaintenanceModeRequest>();
         request.SetAnswer(new ServiceAnswer<ConfigAssetMaintenanceMode>(mode =>
         {
-            result = mode;
+            (result.maintenanceMode, result.maintenanceMessage) = (mode.maintenanceMode, mode.maintenanceMessage);
             if (mode.maintenanceMode)
             {
                 login.OnFatalLoginError(new WebServices.QuitDueToMaintenanceException(messagePrefix + mode.maintenanceMessage));
@@ -45,7 +45,7 @@ public class ConfigAssetMaintenanceMode
             }
         }));
         request.Execute();
-        return (T)result;
+        return result;
     }
 }
 
@@ -106,7 +106,7 @@ public static class AssetDependencies
     {
         var factory = new LoginWebservicesRequestFactory();
         List<string> bundles = null;
-        var hashes = new Dictionary<string, string>();
+        var hashes = skipHashCheck ? new Dictionary<string, string>() : null;
         var bundlesRequest = factory.Create<LoadAssetBundlesRequest>();
         bundlesRequest.SetAnswer(new ServiceAnswer<List<string>>(list => bundles = list));
         bundlesRequest.Execute();
@@ -115,6 +115,10 @@ public static class AssetDependencies
             var hashRequest = factory.Create<AssetBundleHashRequest>();
             hashRequest.SetAnswer(new ServiceAnswer<Dictionary<string, string>>(answer => hashes = answer));
             hashRequest.Execute();
+        }
+        while (bundles == null || hashes == null)
+        {
+            yield return null;
         }
         for (var i = 0; i < bundles.Count; i++)
         {

@@ -1,31 +1,15 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 // Resources/<name of T>.txt: one "key=text" a line.
 public class StringTableBase<T> where T : StringTableBase<T>, new()
 {
     private static T _instance;
-    private readonly Dictionary<string, string> _strings = new Dictionary<string, string>();
+    private readonly Dictionary<string, string> _strings = ((TextAsset)Resources.Load(typeof(T).Name)).text.Split('\n')
+        .Select(line => line.TrimEnd('\r').Split('=', 2)).Where(pair => pair.Length == 2).ToDictionary(pair => pair[0], pair => pair[1]);
 
-    public static T Instance
-    {
-        get
-        {
-            if (_instance == null)
-            {
-                _instance = new T();
-                foreach (var line in ((TextAsset)Resources.Load(typeof(T).Name)).text.Split('\n'))
-                {
-                    var split = line.TrimEnd('\r').Split('=', 2);
-                    if (split.Length == 2)
-                    {
-                        _instance._strings[split[0]] = split[1];
-                    }
-                }
-            }
-            return _instance;
-        }
-    }
+    public static T Instance => _instance ??= new T();
 
     public string GetString(string key) => _strings.TryGetValue(key, out var text) ? text : key;
 
