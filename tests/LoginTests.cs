@@ -59,7 +59,7 @@ public class LoginTests : IDisposable
     }
 
     [Fact]
-    public void LogIn_AsksForAnEmailAddressWhenTheUserHasNone()
+    public void LogIn_AsksForAnEmailWhenTheUserHasNone()
     {
         Assert.Contains("Login/EmailCapture", LogIn("carol", "secret3"));
         Assert.DoesNotContain(kNextLevel, _log);
@@ -81,7 +81,7 @@ public class LoginTests : IDisposable
     }
 
     [Fact]
-    public void Errors_ShowTheDialogWhoseOkLetsTheUserTryAgain()
+    public void Errors_ShowTheDialogWhoseOkClosesIt()
     {
         Assert.Contains("errorDialog/description: Please enter your name or e-mail address.", LogIn("", "secret1"));
         var screen = Run("send errorDialog OnButtonClick", "type identifier alice", "type password nope", "send LoginButton OnClick");
@@ -114,7 +114,7 @@ public class LoginTests : IDisposable
         var data = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "GameServer.json")));
         if (value == null)
         {
-            data.SelectToken(entry).Parent.Remove();
+            data.Remove(entry);
         }
         else
         {

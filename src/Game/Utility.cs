@@ -4,6 +4,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using UnityEngine;
+using Logger = System.Action<string, string, UnityEngine.LogType, System.Threading.Thread>;
 
 namespace Utility
 {
@@ -16,7 +17,7 @@ namespace Utility
 
 public static class UnityLoggerCallback
 {
-    private static readonly List<Action<string, string, LogType, Thread>> _loggers = new List<Action<string, string, LogType, Thread>>();
+    private static readonly List<Logger> _loggers = new List<Logger>();
 
     public static void Init()
     {
@@ -24,8 +25,8 @@ public static class UnityLoggerCallback
         Application.logMessageReceived += OnLog;
     }
 
-    public static void AddLogger(Action<string, string, LogType, Thread> logger) => _loggers.Add(logger);
-    public static void RemoveLogger(Action<string, string, LogType, Thread> logger) => _loggers.Remove(logger);
+    public static void AddLogger(Logger logger) => _loggers.Add(logger);
+    public static void RemoveLogger(Logger logger) => _loggers.Remove(logger);
 
     private static void OnLog(string condition, string stackTrace, LogType type)
     {
