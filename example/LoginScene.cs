@@ -1,5 +1,4 @@
-// The example: plays the engine's part. It builds the login scene, then reads one command a line (type <input>
-// <text>, send <object> <Method>, key Escape, look, quit) and runs a few frames after each.
+// The example: builds the login scene, reads one command a line and runs frames after each, as the engine would.
 using System;
 using System.Linq;
 using UnityEngine;

@@ -1,12 +1,11 @@
-// Stand-in for the game server: answers each request from GameServer.json beside the program, or from the
-// file that the environment variable GAME_SERVER_DATA names. A request it has no answer for fails.
+// Stand-in for the game server: answers from GameServer.json, or the file that GAME_SERVER_DATA names.
 using System;
 using System.IO;
 using Newtonsoft.Json.Linq;
 
 public static class GameServer
 {
-    // An entry keyed by id (users by public id) answers its "default" for an id it doesn't hold.
+    // An entry keyed by id answers its "default" for an id it doesn't hold.
     public static bool Ask(string request, string key, out string answer)
     {
         var path = Environment.GetEnvironmentVariable("GAME_SERVER_DATA");

@@ -1,4 +1,4 @@
-// Stand-in for Svelto: the service layer, the task runner and the signal chain, as the login screen calls them.
+// Stand-in for Svelto: service layer, task runner and signal chain.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -139,7 +139,6 @@ namespace UnityEngine
         public static void LogException(Exception e) => Application.Log(e.GetType().Name + ": " + e.Message, e.StackTrace, LogType.Exception);
     }
 
-    // Kept in PlayerPrefs.json beside the program.
     public static class PlayerPrefs
     {
         private static readonly string kPath = Path.Combine(AppContext.BaseDirectory, "PlayerPrefs.json");
@@ -203,8 +202,7 @@ namespace UnityEngine
     {
         public static readonly List<GameObject> scene = new List<GameObject>();
 
-        // Unset serialized or public Component and GameObject fields get new child objects named after the
-        // field, or the ancestor that has the type.
+        // Unset serialized or public Component/GameObject fields get a child named after them, or an ancestor of that type.
         public static void Fill(Component owner)
         {
             foreach (var field in owner.GetType().GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance))

@@ -120,7 +120,7 @@ public class LoginTests : IDisposable
         {
             data.SelectToken(entry).Replace(JToken.Parse(value));
         }
-        var file = Path.GetTempFileName();
+        var file = Path.Combine(AppContext.BaseDirectory, "Edited.json");
         File.WriteAllText(file, data.ToString());
         Environment.SetEnvironmentVariable("GAME_SERVER_DATA", file);
         File.WriteAllText(kBuild, "1234");

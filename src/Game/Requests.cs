@@ -8,8 +8,7 @@ using WebServices;
 
 namespace WebServices
 {
-    // Answers, a frame later as a web request does, the game server's entry named after the request or its error
-    // body (thrown with no failure action).
+    // Answers a frame later, as a web request: the server's entry named after the request, or its error.
     public class WebServicesRequest<T> : IServiceRequest<T>
     {
         private ServiceAnswer<T> _answer;
