@@ -98,7 +98,7 @@ public class LoginTests : IDisposable
         var screen = Run("send errorDialog OnButtonClick", "send LoginButton OnClick", "send errorDialog OnButtonClick", "send LoginButton OnClick");
         Assert.Contains("Login/accountUnverifiedDialog", screen);
         Run("send accountUnverifiedDialog OnContactSupport");
-        Assert.Contains("OpenURL: robocraftgame.com/support", _log);
+        Assert.Contains("OpenURL: https://robocraftgame.com/support", _log);
         LogIn("dave", "secret4");
         Assert.Contains(kNextLevel, _log);
     }

@@ -15,7 +15,7 @@ namespace Login
 
         public void OnContactSupport()
         {
-            Application.OpenURL("robocraftgame.com/support");
+            Application.OpenURL("https://robocraftgame.com/support");
             Hide();
         }
 
