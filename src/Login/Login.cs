@@ -122,24 +122,24 @@ namespace Login
             }
         }
 
-        public void PreAuthentication(Action a)
+        public void PreAuthentication(Action authenticate)
         {
             ShowLoadingScreen(true);
             Console.Log("PreAuthentication");
-            a();
+            authenticate();
         }
 
-        public void ShowLoadingScreen(bool a)
+        public void ShowLoadingScreen(bool show)
         {
-            loadingScreen.gameObject.SetActive(a);
+            loadingScreen.gameObject.SetActive(show);
         }
 
-        public void Show(bool a)
+        public void Show(bool show)
         {
             if (Panel != null)
             {
-                Panel.enabled = a;
-                Panel.gameObject.SetActive(a);
+                Panel.enabled = show;
+                Panel.gameObject.SetActive(show);
                 if (!SteamConnector.Instance.HasConnected() && _steamLoginShowing)
                 {
                     PanelDark.GetComponent<UISprite>().height -= 36;
@@ -283,7 +283,7 @@ namespace Login
             TutorialServicesAsyncRequestFactory.Cleanup();
         }
 
-        private void OnGenericError(string condition, string stackTrace, LogType type, global::System.Threading.Thread t)
+        private void OnGenericError(string condition, string stackTrace, LogType type, System.Threading.Thread thread)
         {
             if (type == LogType.Exception || type == LogType.Assert)
             {
@@ -551,9 +551,9 @@ namespace Login
         }
 
         //displays a login error
-        private void OnServiceError(ServiceBehaviour b)
+        private void OnServiceError(ServiceBehaviour behaviour)
         {
-            _errorMessage = b.exceptionThrown != null ? b.exceptionThrown.Message : b.errorBody;
+            _errorMessage = behaviour.exceptionThrown != null ? behaviour.exceptionThrown.Message : behaviour.errorBody;
         }
 
         //handles recieving the completed quality level data
