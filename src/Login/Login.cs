@@ -142,7 +142,7 @@ namespace Login
                 Panel.gameObject.SetActive(show);
                 if (!SteamConnector.Instance.HasConnected() && _steamLoginShowing)
                 {
-                    PanelDark.GetComponent<UISprite>().height -= 36;
+                    PanelDark.height -= 36;
                     LoginWithSteam.enabled = false;
                     LoginWithSteam.gameObject.SetActive(false);
                     _steamLoginShowing = false;
@@ -254,7 +254,7 @@ namespace Login
 
         void CheckMaintenanceMode()
         {
-            ConfigAssetMaintenanceMode maintenanceMode = ConfigAssetMaintenanceMode.CALL_CONFIG_ASSET<ConfigAssetMaintenanceMode>("", this);
+            ConfigAssetMaintenanceMode.CALL_CONFIG_ASSET<ConfigAssetMaintenanceMode>("", this);
         }
 
         /// <summary>
@@ -393,7 +393,7 @@ namespace Login
             var refreshToken = jsonData["refresh_token"] as string;
             JsonWebToken.JsonSerializer = new RoboJwtJsonSerializer();
 
-            var tokenPayload = JsonUtility.FromJson<Assets.Scripts.Services.TokenPayload>(JsonWebToken.Decode(accessToken, string.Empty, false));
+            var tokenPayload = JsonUtility.FromJson<TokenPayload>(JsonWebToken.Decode(accessToken, string.Empty, false));
             var userFlags = tokenPayload.Flags;
 
             Console.Log("Login success");
@@ -409,9 +409,8 @@ namespace Login
             }
 
             _emailFromAuth = tokenPayload.EmailAddress;
-            bool emailVerified = tokenPayload.EmailVerified;
 
-            Authentication.User.Initialize(tokenPayload.PublicId, _publicIDFromAuth, _displayNameFromAuth, accessToken, refreshToken, _emailFromAuth, emailVerified, userFlags);
+            Authentication.User.Initialize(tokenPayload.PublicId, _publicIDFromAuth, _displayNameFromAuth, accessToken, refreshToken, _emailFromAuth, tokenPayload.EmailVerified, userFlags);
 
             ChangeLoginState("Lang_LoginLogin");
             ShowLoadingScreen(true);
